@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Serilog;
+
+namespace Plugin.SailPlay
+{
+    public static class Main
+    {
+        public static void Run(Stack<IDisposable> subscriptions, string projectName, string releaseType, string releaseVersion)
+        {
+            Log.Information("SailPlay started on terminal {TerminalName}, project:{ProjectName}, version:{ReleaseVersion}, env:{ReleaseType}",
+                PluginContext.Operations.GetHostTerminal()?.Name,
+                projectName,
+                releaseVersion,
+                releaseType);
+        }
+
+        public static void Stop()
+        {
+            Log.Information("SailPlay stopped.");
+        }
+    }
+}
