@@ -11,7 +11,6 @@ namespace Plugin.Tests
     {
         private const string StartWarning = "Warn:Start project:\"iiko-sailplay\", version:\"10.13.2\", env:\"dev\"";
         private readonly List<string> calls = new List<string>();
-        private readonly List<Exception> exceptions = new List<Exception>();
         private bool hostHasObjects = true;
 
         public EntryPointTests()
@@ -48,8 +47,7 @@ namespace Plugin.Tests
         {
             PluginContext.Operations = null;
             new EntryPoint();
-            Assert.StartsWith("Error:", Assert.Single(calls));
-            Assert.IsType<NullReferenceException>(Assert.Single(exceptions));
+            Assert.Matches("^Error:.*:NullReferenceException$", Assert.Single(calls));
         }
 
         [Fact]
@@ -65,30 +63,26 @@ namespace Plugin.Tests
             using (new EntryPoint())
             {
                 calls.Clear();
-                var exception = new InvalidOperationException();
-                Log.Error(exception, "failed");
+                Log.Error(new InvalidOperationException(), "failed");
                 Log.Error("error");
                 Log.Information("info");
                 Log.Warning("warning");
                 Log.Fatal("fatal");
-                Assert.Equal(new[] { "Error:failed", "Error:error", "Info:info", "Warn:warning", "Warn:fatal" }, calls);
-                Assert.Equal(new[] { exception, null }, exceptions);
+                Assert.Equal(new[]
+                {
+                    "Error:failed:InvalidOperationException", "Error:error", "Info:info", "Warn:warning", "Warn:fatal"
+                }, calls);
             }
         }
 
-        public void Info(string message) => calls.Add("Info:" + message);
-        public void Warn(string message) => calls.Add("Warn:" + message);
-        public void Error(string message) => Error(message, null);
+        void ILog.Info(string message) => calls.Add("Info:" + message);
+        void ILog.Warn(string message) => calls.Add("Warn:" + message);
+        void ILog.Error(string message) => calls.Add("Error:" + message);
+        void ILog.Error(string message, Exception exception) => calls.Add("Error:" + message + ":" + exception.GetType().Name);
 
-        public void Error(string message, Exception exception)
-        {
-            calls.Add("Error:" + message);
-            exceptions.Add(exception);
-        }
-
-        public ITerminal GetHostTerminal() => hostHasObjects ? this : null;
-        public ITerminalsGroup GetHostTerminalsGroup() => hostHasObjects ? this : null;
-        public IRestaurant GetHostRestaurant() => hostHasObjects ? this : null;
+        ITerminal IOperationService.GetHostTerminal() => hostHasObjects ? this : null;
+        ITerminalsGroup IOperationService.GetHostTerminalsGroup() => hostHasObjects ? this : null;
+        IRestaurant IOperationService.GetHostRestaurant() => hostHasObjects ? this : null;
         public Guid Id => Guid.NewGuid();
         public Guid DepartmentId => Guid.NewGuid();
         public string Name => "Front 1";
