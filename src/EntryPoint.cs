@@ -47,7 +47,7 @@ namespace Plugin
         {
             Log.Logger = new LoggerConfiguration()
                 .Enrich.WithProperty(nameof(Consts.ProjectName), Consts.ProjectName)
-                .Enrich.WithProperty("SourceName", Consts.SourceName)
+                .Enrich.WithProperty(nameof(Consts.SourceName), Consts.SourceName)
                 .Enrich.WithProperty(nameof(Consts.ReleaseVersion), Consts.ReleaseVersion)
                 .Enrich.WithProperty(nameof(Consts.ReleaseType), Consts.ReleaseType)
                 .WriteTo.Sentry(item =>
